@@ -88,7 +88,7 @@ namespace KaraImage
                 // Select the active frame
                 gifImage.SelectActiveFrame(FrameDimension.Time, FrameNumber);
                 // Draw the active frame of the gif into the array
-                framesArray[FrameNumber] = (Image)gifImage.Clone();
+                framesArray[FrameNumber] = new Bitmap(gifImage);
                 // Save image to bmp
                 res = imageToByteArray(framesArray[FrameNumber]);
                 if (write)

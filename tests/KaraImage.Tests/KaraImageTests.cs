@@ -37,10 +37,26 @@ public class KaraImageTests
         Assert.Equal(("4;3;2\n", 0), Run("getInfoOfGif", Gif));
     }
 
+    [Fact]
+    public void GetGifFramePrintsFrameRowsFromTop()
+    {
+        Assert.Equal(("eemmeemmeemm", 0), Run("getGifFrame", Gif, "0"));
+    }
+
+    [Fact]
+    public void GetGifFramePastTheLastGivesTheLast()
+    {
+        var last = Run("getGifFrame", Gif, "1");
+        Assert.Equal(0, last.Code);
+        Assert.Equal(last, Run("getGifFrame", Gif, "5"));
+    }
+
     [Theory]
     [InlineData(1, "Wrong number of arguments", "getInfoOfGif")]
     [InlineData(16, "Invalid action : X", "X")]
     [InlineData(5, "Unknown file", "getInfoOfGif", "missing.gif")]
+    [InlineData(5, "Unknown file", "getGifFrame", "missing.gif", "0")]
+    [InlineData(2, "", "getGifFrame", "anim.gif", "x")]
     public void MistakesExitWithTheirCode(int code, string message, params string[] args)
     {
         var result = Run(args);
