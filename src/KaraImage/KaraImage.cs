@@ -102,9 +102,9 @@ namespace KaraImage
                     {
                         for (int j = 0; j < 4 * gifImage.Width; j += 4)
                         {
-                            r = res[55 + i + j];
-                            g = res[56 + i + j];
-                            b = res[57 + i + j];
+                            r = res[56 + i + j];
+                            g = res[55 + i + j];
+                            b = res[54 + i + j];
                             c = (int)(0.2989 * r + 0.587 * g + 0.114 * b);
 
                             if (c > 128)

@@ -44,6 +44,12 @@ public class KaraImageTests
     }
 
     [Fact]
+    public void GetGifFrameWeighsEachColourChannel()
+    {
+        Assert.Equal(("ememeememmmm", 0), Run("getGifFrame", Gif, "1"));
+    }
+
+    [Fact]
     public void GetGifFramePastTheLastGivesTheLast()
     {
         var last = Run("getGifFrame", Gif, "1");
