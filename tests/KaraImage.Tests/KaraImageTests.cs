@@ -52,9 +52,7 @@ public class KaraImageTests
     [Fact]
     public void GetGifFramePastTheLastGivesTheLast()
     {
-        var last = Run("getGifFrame", Gif, "1");
-        Assert.Equal(0, last.Code);
-        Assert.Equal(last, Run("getGifFrame", Gif, "5"));
+        Assert.Equal(("ememeememmmm", 0), Run("getGifFrame", Gif, "5"));
     }
 
     [Theory]
