@@ -198,7 +198,7 @@ namespace KaraImage
                     // Check number of arguments
                     CheckArgs(args, 3);
                     Int32 ff = 0;
-                    if (!int.TryParse(args[2], out ff)) { Environment.Exit(2); }
+                    if (!int.TryParse(args[2], out ff)) { Environment.Exit((Int32)ENUM_ReturnCode.ERR_WrongCoordinateString); }
                     retorno.ms = getGifFrame(args[1], ref ff, write);
                     retorno.value = ff;
                 }
