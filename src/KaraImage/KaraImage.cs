@@ -197,10 +197,10 @@ namespace KaraImage
                 {
                     // Check number of arguments
                     CheckArgs(args, 3);
-                    Int32 ff = 0;
-                    if (!int.TryParse(args[2], out ff)) { Environment.Exit((Int32)ENUM_ReturnCode.ERR_WrongCoordinateString); }
-                    retorno.ms = getGifFrame(args[1], ref ff, write);
-                    retorno.value = ff;
+                    Int32 frameNumber = 0;
+                    if (!int.TryParse(args[2], out frameNumber)) { Environment.Exit((Int32)ENUM_ReturnCode.ERR_WrongCoordinateString); }
+                    retorno.ms = getGifFrame(args[1], ref frameNumber, write);
+                    retorno.value = frameNumber;
                 }
                 else
                 {
@@ -218,9 +218,9 @@ namespace KaraImage
 
         //////////
         // Main - Program start
-        public static void Main(String[] args0)
+        public static void Main(String[] args)
         {
-            DoArgs(args0, true);
+            DoArgs(args, true);
         }
     }
 }
